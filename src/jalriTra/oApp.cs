@@ -135,9 +135,10 @@ namespace jalriTra
 			string strPath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
 			strPath = System.IO.Path.GetDirectoryName(strPath);
 
-			// Six characters is the length of "file:\"; a path without that prefix is returned
-			// unchanged.
+			// Six characters is the length of "file:\"; under Mono the prefix is "file:" before an
+			// absolute path. A path without either prefix is returned unchanged.
 			if (strPath.StartsWith("file:\\")) strPath = strPath.Substring(6,strPath.Length - 6);
+			else if (strPath.StartsWith("file:/")) strPath = strPath.Substring(5);
 
 			return strPath;
 
