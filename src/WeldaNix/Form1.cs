@@ -777,7 +777,6 @@ namespace WeldaNix
 
 				System.Net.Sockets.Socket workerSocket = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				workerSocket = m_mainSocket.EndAccept(asyn);
-				WaitForData(workerSocket);
 				maryTcpClients.Add(workerSocket);
 				//Keep doing an Async accept
 				m_mainSocket.BeginAccept(new AsyncCallback(this.OnClientConnect), null);
@@ -797,6 +796,7 @@ namespace WeldaNix
 					clientTags[i].bolReqd = false;
 				}
 				maryTcpClientTags.Add(clientTags);
+				WaitForData(workerSocket);
 				CheckConnectedClients();
 				DisplayTraffic("New connection: " + GetShortHostName(workerSocket));
 	        }
@@ -849,7 +849,9 @@ namespace WeldaNix
  						Index = i;
 				}
 				AddText(Index,szData);
-                WaitForData(theSockId.m_currentSocket);
+				// No bytes means the client has closed: its socket is closed and listed.
+				if (iRx > 0) WaitForData(theSockId.m_currentSocket);
+				else { theSockId.m_currentSocket.Close(); CheckConnectedClients(); }
 			}
 			catch(ObjectDisposedException)
 			{
