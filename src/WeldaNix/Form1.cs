@@ -642,6 +642,7 @@ namespace WeldaNix
 				if (value) ini.Value = "1";
 				else ini.Value = "0";
 				ini = null;
+				mbolLogTraffic = value;
 			}
 		}
 		public bool HideInTray 
@@ -665,6 +666,7 @@ namespace WeldaNix
 				if (value) ini.Value = "1";
 				else ini.Value = "0";
 				ini = null;
+				mbolHideInTray = value;
 			}
 		}
 		#endregion
@@ -1260,6 +1262,7 @@ namespace WeldaNix
 							{
 								j = j - 1;
 								clientTags[j].bolReqd = true;
+								if (j >= mintMaxTagRequired) mintMaxTagRequired = j + 1;
 							}
 						}
 					}
