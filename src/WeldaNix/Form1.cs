@@ -1137,6 +1137,7 @@ namespace WeldaNix
                         }
 
                         strNewFile = strFolder + "\\" + strFile + "1" + ".log";
+                        File.Delete(strNewFile);
                         File.Move(mstrLogFile, strNewFile);
 
                     }

@@ -35,12 +35,18 @@ namespace WeldaNix.Tests
 			strSetupFolder = intVersion == 5 ? Path.Combine(strInstall, "Jobs", "Example", "Setup") : strInstall;
 			strTempFolder = intVersion == 5 ? Path.Combine(strInstall, "Jobs", "Example", "Temp") : Path.Combine(strInstall, "Temp");
 			strTagFile = intVersion == 5 ? Path.Combine(strSetupFolder, "Example.inx") : Path.Combine(strInstall, "Example.inp");
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			intPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			intPort = FreePort();
 			strIniFile = Path.Combine(strSetupFolder, "WeldaNix.ini");
 			File.WriteAllText(strIniFile, "[General]\nPort=" + intPort + "\n" + strSettings);
+		}
+
+		public static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int intFree = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return intFree;
 		}
 
 		static void Copy(string strFrom, string strTo)
