@@ -311,6 +311,19 @@ namespace WeldaNix.Tests
 		}
 
 		[Fact]
+		public void Help_OpensTheCompiledHelpFileBesideTheProgram()
+		{
+			using (Host host = new Host())
+			{
+				host.Start();
+				string strFolder = Path.GetDirectoryName(typeof(Form1).Assembly.Location);
+				byte[] byHelp = File.ReadAllBytes(Path.Combine(strFolder, "WeldaNix.chm"));
+				Assert.Equal("ITSF", System.Text.Encoding.ASCII.GetString(byHelp, 0, 4));
+				Assert.Equal("ShellExecute open " + strFolder + "\\WeldaNix.chm\n", Host.StdErr(() => host.Click("mnuHHelp")));
+			}
+		}
+
+		[Fact]
 		public void About_ShowsTheProgramAndTheRecorder()
 		{
 			using (Host host = new Host())
