@@ -434,7 +434,8 @@ namespace WeldaNix
 			string strFile = ms.JobSetupFolder + "\\" + ms.Tag32SetupFileName;
             if (ms.V5) strFile = strFile.Replace(".inp", ".inx");
 
-            if (System.IO.File.Exists(strFile)) mfiTagSetupFile = new System.IO.FileInfo(strFile);
+            // A file that is not there yet is noticed by its time when it appears.
+            mfiTagSetupFile = new System.IO.FileInfo(strFile);
             
 			UpdateEvsalixTagSetup();
 			UpdateEvsalixTagValues();
@@ -776,8 +777,9 @@ namespace WeldaNix
 		{
 			try
 			{
-
-				System.Net.Sockets.Socket workerSocket = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				// The lists and controls are Form1's: a pool thread hands the call on to Form1's thread.
+				if (this.InvokeRequired) { this.BeginInvoke(new AsyncCallback(this.OnClientConnect), new object[] { asyn }); return; }
+				System.Net.Sockets.Socket workerSocket;
 				workerSocket = m_mainSocket.EndAccept(asyn);
 				maryTcpClients.Add(workerSocket);
 				//Keep doing an Async accept
@@ -805,6 +807,10 @@ namespace WeldaNix
 			catch(ObjectDisposedException)
 			{
 				System.Diagnostics.Debugger.Log(0,"1","\n OnClientConnection: Socket has been closed\n");
+			}
+			catch(InvalidOperationException)
+			{
+				// Form1's window has gone, so the call is not handed on: Form1 has closed its sockets.
 			}
 			catch(System.Net.Sockets.SocketException se)
 			{
@@ -836,6 +842,7 @@ namespace WeldaNix
 		{
 			try
 			{
+				if (this.InvokeRequired) { this.BeginInvoke(new AsyncCallback(this.OnDataReceived), new object[] { asyn }); return; }
 				SocketPacket theSockId = (SocketPacket)asyn.AsyncState ;
 				int iRx  = 0 ;
 				iRx = theSockId.m_currentSocket.EndReceive (asyn);
@@ -858,6 +865,10 @@ namespace WeldaNix
 			catch(ObjectDisposedException)
 			{
 				System.Diagnostics.Debugger.Log(0,"1","\nOnDataReceived: Socket has been closed\n");
+			}
+			catch(InvalidOperationException)
+			{
+				// Form1's window has gone, so the call is not handed on: Form1 has closed its sockets.
 			}
 			catch(System.Net.Sockets.SocketException se)
 			{
@@ -960,6 +971,7 @@ namespace WeldaNix
 						maryTcpData.RemoveAt(i);
 						maryTcpClientTags.RemoveAt(i);
 						maryTcpClientSetup.RemoveAt(i);
+						i--;
 					}
 				}
 			}

@@ -73,7 +73,8 @@ namespace WeldaNix.Tests
 		[Fact]
 		public void Protocol_IgnoresNonNumericAndOutOfRangeInput()
 		{
-			using (Host host = new Host())
+			// No scan, so the tag that ManageAdd takes is not pushed between the replies.
+			using (Host host = new Host(5, "EvsalixRefreshSecs=0\n"))
 			{
 				host.Start();
 				using (Client client = new Client(host.intPort))
@@ -148,7 +149,7 @@ namespace WeldaNix.Tests
 		}
 
 		[Fact]
-		public void ScanTimer_SendsChangedNamesAndValues_WhenTheTagSetupFileChanges()
+		public void ScanTimer_SendsChangedNamesAndValues_WhenTheTagSetupFileChangesOrAppears()
 		{
 			using (Host host = new Host(5, "EvsalixRefreshSecs=1\n"))
 			{
@@ -165,12 +166,30 @@ namespace WeldaNix.Tests
 					Assert.Contains("[T1]=22.5", strLines);
 				}
 			}
+			using (Host host = new Host(5, "EvsalixRefreshSecs=1\n"))
+			{
+				File.Move(host.strTagFile, host.strTagFile + ".away");
+				host.Start();
+				using (Client client = new Client(host.intPort))
+				{
+					client.Send("[ALL]");
+					Assert.Empty(client.Read(1500));
+					File.Move(host.strTagFile + ".away", host.strTagFile);
+					File.SetLastWriteTime(host.strTagFile, DateTime.Now);
+					Assert.Contains("[T2]Name=Boiler Pressure", client.Read(2500));
+					client.Send("[ALL]");
+					Assert.Equal(new[] { "[T1]=21.5", "[T2]=3.2", "[T3]=1" }, client.Read(3000, 3));
+				}
+			}
 		}
 
 		[Fact]
 		public void Connections_ListClientsWithDetails_AndNoticeDisconnects()
 		{
+			// Windows Forms then refuses a control's handle to a socket's pool thread.
+			Control.CheckForIllegalCrossThreadCalls = true;
 			using (Host host = new Host())
+			try
 			{
 				host.Start();
 				ListBox lstConnections = Host.Field<ListBox>(host.form, "lstConnections");
@@ -190,6 +209,7 @@ namespace WeldaNix.Tests
 				Assert.StartsWith("Disconnected:", host.Items("lstTraffic")[0].Substring(9));
 				Assert.Equal("0 Clients Connected", Host.Field<StatusBarPanel>(host.form, "pnlStatus").Text);
 			}
+			finally { Control.CheckForIllegalCrossThreadCalls = false; }
 		}
 
 		[Fact]
