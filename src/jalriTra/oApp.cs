@@ -256,6 +256,8 @@ namespace jalriTra
 		        if (mdsSetup.Tables.Count == 0)
 		          {
 				DataTable dtbl = new DataTable("AppSetup");
+				// Names are found by an exact match, so the unique name is exact too.
+				dtbl.CaseSensitive = true;
 
 				// ' Create data columns and constraints for the table.
 				DataColumn col;
@@ -304,8 +306,8 @@ namespace jalriTra
 								myRow[0] = strDescription;
 								myRow[1] = strValue;
 
-								// ' add this row to the data table
-								dtbl.Rows.Add(myRow);
+								// ' add this row to the data table; a name read before keeps its first value
+								try { dtbl.Rows.Add(myRow); } catch (ConstraintException) { }
 			                            }
 
 						}

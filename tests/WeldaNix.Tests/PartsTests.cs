@@ -164,11 +164,13 @@ namespace WeldaNix.Tests
 				Assert.Equal("", app.GetSetupValue("ab"));
 				Assert.Equal("", app.GetSetupValue(""));
 				app.SetSetupValue("Port", "9000");
+				app.SetSetupValue("port", "1");
 				app.SetSetupValue("New;Name", "x;y");
 				app.LoadSetupData();
 				Assert.Equal("9000", app.GetSetupValue("Port"));
+				Assert.Equal("1", app.GetSetupValue("port"));
 				app.SaveSetupData();
-				Assert.Equal(new[] { "Port;9000", "List;a;b;c", "New,Name;x,y" }, File.ReadAllLines(strFile));
+				Assert.Equal(new[] { "Port;9000", "List;a;b;c", "port;1", "New,Name;x,y" }, File.ReadAllLines(strFile));
 				App appAgain = new App();
 				appAgain.SetupFileName = app.SetupFileName;
 				appAgain.LoadSetupData();
