@@ -1452,8 +1452,8 @@ namespace veltaNix
         }
         /// <summary>
         /// This is the only folder getter with a fallback for no install, in which case it uses the
-        /// application's own path. It also creates the folder when it is missing. An empty result
-        /// from the V5 call would make CreateDirectory throw, and this getter does not catch that.
+        /// application's own path. It also creates the folder when it is missing; an empty result
+        /// from the V5 call is returned as it is.
         /// </summary>
         public string JobTempFolder
         {
@@ -1480,7 +1480,7 @@ namespace veltaNix
                         strRet = objApp.AppPath();
                         objApp = null;
                 }
-                if (!Directory.Exists(strRet))
+                if (strRet != "" && !Directory.Exists(strRet))
                     Directory.CreateDirectory(strRet);
 
                 return strRet;
