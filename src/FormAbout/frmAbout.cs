@@ -3,8 +3,8 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using jalriTra;
-using veltaNix;
+using AppUtilities;
+using EvsalixApi;
 
 namespace FormAbout
 {

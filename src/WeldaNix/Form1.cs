@@ -9,9 +9,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.IO;
 
-using selviTix;
-using jalriTra;
-using veltaNix;
+using IniFile;
+using AppUtilities;
+using EvsalixApi;
 using Microsoft.VisualBasic;
 
 namespace WeldaNix

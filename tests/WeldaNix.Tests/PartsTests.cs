@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using jalriTra;
-using selviTix;
-using veltaNix;
+using AppUtilities;
+using IniFile;
+using EvsalixApi;
 using Xunit;
 
 namespace WeldaNix.Tests

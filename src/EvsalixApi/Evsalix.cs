@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Microsoft.VisualBasic;
 
-namespace veltaNix
+namespace EvsalixApi
 {
     public class Evsalix
     {
@@ -52,8 +52,8 @@ namespace veltaNix
         private void EvsalixStartup()
         {
 
-            selviTix.INI objFile = new selviTix.INI();
-            jalriTra.App objApp = new jalriTra.App();
+            IniFile.INI objFile = new IniFile.INI();
+            AppUtilities.App objApp = new AppUtilities.App();
 
             mstrEvsalixDir = "";
             mstrEvsalixVer = "";
@@ -1140,7 +1140,7 @@ namespace veltaNix
             get
             {
                 string strRet = "";
-                selviTix.INI objINI = new selviTix.INI();
+                IniFile.INI objINI = new IniFile.INI();
                 objINI.FileName = "win.ini";
                 objINI.AppName = "inscan";
                 objINI.KeyName = "directory";
@@ -1154,7 +1154,7 @@ namespace veltaNix
             get
             {
                 string strRet = "";
-                selviTix.INI objINI = new selviTix.INI();
+                IniFile.INI objINI = new IniFile.INI();
                 objINI.FileName = "win.ini";
                 objINI.AppName = "mscanv5";
                 objINI.KeyName = "directory";
@@ -1202,7 +1202,7 @@ namespace veltaNix
 
                 if (mbolV4)
                 {
-                    jalriTra.App objApp = new jalriTra.App();
+                    AppUtilities.App objApp = new AppUtilities.App();
                     strRet = objApp.WinDir() + "\\win.ini";
                     objApp = null;
                 }
@@ -1321,7 +1321,7 @@ namespace veltaNix
                 string strRet = "";
                 if (mbolV4)
                 {
-                    selviTix.INI objINI = new selviTix.INI();
+                    IniFile.INI objINI = new IniFile.INI();
                     objINI.FileName = "win.ini";
                     objINI.AppName = "inscan";
                     objINI.KeyName = "name1";
@@ -1402,7 +1402,7 @@ namespace veltaNix
 
                 if (mbolV4)
                 {
-                    selviTix.INI objINI = new selviTix.INI();
+                    IniFile.INI objINI = new IniFile.INI();
                     objINI.FileName = "win.ini";
                     objINI.AppName = "inscan";
                     objINI.KeyName = "storedirectory";
@@ -1476,7 +1476,7 @@ namespace veltaNix
                 }
                 else
                 {
-                        jalriTra.App objApp = new jalriTra.App();
+                        AppUtilities.App objApp = new AppUtilities.App();
                         strRet = objApp.AppPath();
                         objApp = null;
                 }
@@ -1496,7 +1496,7 @@ namespace veltaNix
                 string strRet = "";
                 if (mbolV4)
                 {
-                    jalriTra.App objApp = new jalriTra.App();
+                    AppUtilities.App objApp = new AppUtilities.App();
                     strRet = objApp.WinDir() + "\\win.ini";
                     objApp = null;
                 }
@@ -1531,7 +1531,7 @@ namespace veltaNix
 
                 if (mbolV4)
                 {
-                    selviTix.INI objINI = new selviTix.INI();
+                    IniFile.INI objINI = new IniFile.INI();
                     objINI.FileName = "win.ini";
                     objINI.AppName = "Setup.Manager";
                     objINI.KeyName = "v4lite";
@@ -1595,7 +1595,7 @@ namespace veltaNix
         {
             get
             {
-                selviTix.INI objINI = new selviTix.INI();
+                IniFile.INI objINI = new IniFile.INI();
                 objINI.FileName = EvsalixStartupIniFile;
                 objINI.AppName = "setup";
                 objINI.KeyName = "installname";
@@ -1608,7 +1608,7 @@ namespace veltaNix
             get
             {
 
-                selviTix.INI objINI = new selviTix.INI();
+                IniFile.INI objINI = new IniFile.INI();
                 objINI.FileName = EvsalixStartupIniFile;
                 objINI.AppName = "setup";
                 objINI.KeyName = "installcomment";

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 
-namespace jalriTra
+namespace AppUtilities
 {
 
 	/// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Runtime.InteropServices;
 
-namespace selviTix
+namespace IniFile
 {
 	/// <summary>
 	/// Reads and writes one key in one section of an INI file through the ANSI profile APIs.
