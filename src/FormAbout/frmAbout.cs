@@ -9,8 +9,8 @@ using EvsalixApi;
 namespace FormAbout
 {
 	/// <summary>
-	/// Shows the program's name and version and the details of the recorder in ms, which the
-	/// caller sets before ShowDialog.
+	/// Shows the program's name and version and the details of the recorder in objEvsalix, which
+	/// the caller sets before ShowDialog.
 	/// </summary>
 	public class frmAbout : System.Windows.Forms.Form
 	{
@@ -20,7 +20,7 @@ namespace FormAbout
 		private System.Windows.Forms.Button btnOK;
 		private System.ComponentModel.Container components = null;
 
-		public Evsalix ms = null;
+		public Evsalix objEvsalix = null;
 
 		public frmAbout()
 		{
@@ -119,15 +119,15 @@ namespace FormAbout
 			lblProgram.Text = clsApp.AppExe() + " Version " + clsApp.Version();
 
 			lstEvsalix.Items.Clear();
-			if (ms != null)
+			if (objEvsalix != null)
 			{
-				lstEvsalix.Items.Add("Folder = " + ms.EvsalixFolder);
-				lstEvsalix.Items.Add("Job Name = " + ms.JobName);
-				lstEvsalix.Items.Add("Job Type = " + ms.JobType);
-				lstEvsalix.Items.Add("Operating Mode = " + ms.EvsalixOperatingMode);
-				lstEvsalix.Items.Add("User Mode = " + ms.EvsalixUserMode);
-				lstEvsalix.Items.Add("Install Name = " + ms.InstallName);
-				lstEvsalix.Items.Add("Licence Modules = " + ms.LicenceModules());
+				lstEvsalix.Items.Add("Folder = " + objEvsalix.EvsalixFolder);
+				lstEvsalix.Items.Add("Job Name = " + objEvsalix.JobName);
+				lstEvsalix.Items.Add("Job Type = " + objEvsalix.JobType);
+				lstEvsalix.Items.Add("Operating Mode = " + objEvsalix.EvsalixOperatingMode);
+				lstEvsalix.Items.Add("User Mode = " + objEvsalix.EvsalixUserMode);
+				lstEvsalix.Items.Add("Install Name = " + objEvsalix.InstallName);
+				lstEvsalix.Items.Add("Licence Modules = " + objEvsalix.LicenceModules());
 			}
 		}
 	}

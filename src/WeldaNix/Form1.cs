@@ -73,7 +73,7 @@ namespace WeldaNix
 
         private System.Windows.Forms.StatusBarPanel pnlScanSecs;
         private System.Windows.Forms.StatusBarPanel pnlStatus;
-        private System.Windows.Forms.MenuItem mnfLine1;
+        private System.Windows.Forms.MenuItem mnuFLine1;
 		private System.Windows.Forms.MenuItem mnuFClearTraffic;
 		private System.Windows.Forms.Panel pnlTraffic;
 
@@ -84,7 +84,7 @@ namespace WeldaNix
 		private System.Net.Sockets.Socket m_mainSocket = null;
 		private System.AsyncCallback pfnWorkerCallBack = null;	
 
-		public Evsalix ms = new Evsalix();
+		public Evsalix objEvsalix = new Evsalix();
 
         string mstrLogFile = "";
         private System.IO.FileInfo mfiTagSetupFile = null;
@@ -139,7 +139,7 @@ namespace WeldaNix
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.mnuFile = new System.Windows.Forms.MenuItem();
 			this.mnuFClearTraffic = new System.Windows.Forms.MenuItem();
-			this.mnfLine1 = new System.Windows.Forms.MenuItem();
+			this.mnuFLine1 = new System.Windows.Forms.MenuItem();
 			this.mnuFExit = new System.Windows.Forms.MenuItem();
 			this.mnuSetup = new System.Windows.Forms.MenuItem();
 			this.mnuSSetPwd = new System.Windows.Forms.MenuItem();
@@ -183,7 +183,7 @@ namespace WeldaNix
 			this.mnuFile.Index = 0;
 			this.mnuFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.mnuFClearTraffic,
-				this.mnfLine1,
+				this.mnuFLine1,
 				this.mnuFExit});
 			this.mnuFile.Text = "File";
 			// 
@@ -193,10 +193,10 @@ namespace WeldaNix
 			this.mnuFClearTraffic.Text = "Clear Traffic";
 			this.mnuFClearTraffic.Click += new System.EventHandler(this.mnuFClearTraffic_Click);
 			// 
-			// mnfLine1
+			// mnuFLine1
 			// 
-			this.mnfLine1.Index = 1;
-			this.mnfLine1.Text = "-";
+			this.mnuFLine1.Index = 1;
+			this.mnuFLine1.Text = "-";
 			// 
 			// mnuFExit
 			// 
@@ -431,8 +431,8 @@ namespace WeldaNix
 		#region Evsalix Tag Setup
 		private void Form1_Load(object sender, System.EventArgs e)
 		{
-			string strFile = ms.JobSetupFolder + "\\" + ms.Tag32SetupFileName;
-            if (ms.V5) strFile = strFile.Replace(".inp", ".inx");
+			string strFile = objEvsalix.JobSetupFolder + "\\" + objEvsalix.Tag32SetupFileName;
+            if (objEvsalix.V5) strFile = strFile.Replace(".inp", ".inx");
 
             // A file that is not there yet is noticed by its time when it appears.
             mfiTagSetupFile = new System.IO.FileInfo(strFile);
@@ -440,7 +440,7 @@ namespace WeldaNix
 			UpdateEvsalixTagSetup();
 			UpdateEvsalixTagValues();
 			
-            mstrLogFile = ms.JobTempFolder + "\\WeldaNix.log";
+            mstrLogFile = objEvsalix.JobTempFolder + "\\WeldaNix.log";
 			
 			mbolLogTraffic = LogTraffic;
 			mbolHideInTray = HideInTray;
@@ -449,14 +449,14 @@ namespace WeldaNix
 			mintClientCacheSecs = ClientCacheSecs;
 			mintEvsalixRefreshSecs = EvsalixRefreshSecs;
 
-			StartListenClick();
+			StartListening();
 			CheckConnectedClients();
 
 			mbolStartup = false;
 		}
 		public string SetupIniFile()
 		{
-			string strFile = ms.JobSetupFolder;
+			string strFile = objEvsalix.JobSetupFolder;
 			if (!System.IO.Directory.Exists(strFile))
 			{
 				App clsApp = new App();
@@ -595,7 +595,7 @@ namespace WeldaNix
 					ini.Value = value.ToString();
 					ini = null;
 					mintPort = value;
-					StartListenClick();
+					StartListening();
 					CheckConnectedClients();
 				}
 			}
@@ -676,7 +676,7 @@ namespace WeldaNix
         private void timer1_Tick(object sender, System.EventArgs e)
         {
 
-            if (ms.EvsalixRunning == true)
+            if (objEvsalix.EvsalixRunning == true)
             {
 
                 pnlTime.Text = DateTime.Now.ToString("HH:mm:ss");
@@ -685,11 +685,11 @@ namespace WeldaNix
                 {
                     if ((m_mainSocket == null) && (mbolOpeningPort != true))
                     {
-                        StartListenClick();
+                        StartListening();
                         CheckConnectedClients();
                     }
                     if (mbolHideInTray == true)
-                        this.Visible = ms.EvsalixAppsVisible;
+                        this.Visible = objEvsalix.EvsalixAppsVisible;
                     else
                         if (!(this.Visible))
                         this.Visible = true;
@@ -697,14 +697,14 @@ namespace WeldaNix
                 catch
                 {
                 }
-                long intSecs;
+                long lngSecs;
                 try
                 {
                     if ((mintEvsalixRefreshSecs > 0) && (mbolProcessing == false))
                     {
-                        intSecs = (DateTime.Now.Ticks - mdatLastScan.Ticks) / 10000000;
-                        intSecs = mintEvsalixRefreshSecs - intSecs;
-                        if (intSecs <= 0)
+                        lngSecs = (DateTime.Now.Ticks - mdatLastScan.Ticks) / 10000000;
+                        lngSecs = mintEvsalixRefreshSecs - lngSecs;
+                        if (lngSecs <= 0)
                         {
                             pnlScanSecs.Text = "Updating...";
                             mdatLastScan = DateTime.Now;
@@ -715,7 +715,7 @@ namespace WeldaNix
                         }
                         else
                         {
-                            pnlScanSecs.Text = intSecs.ToString() + " secs";
+                            pnlScanSecs.Text = lngSecs.ToString() + " secs";
                         }
                         UpdateClientManagedTags();
                     }
@@ -742,7 +742,7 @@ namespace WeldaNix
 		}
 		#endregion
 		#region TCP Server
-		public void StartListenClick()
+		public void StartListening()
 		{
 			try
 			{
@@ -843,24 +843,24 @@ namespace WeldaNix
 			try
 			{
 				if (this.InvokeRequired) { this.BeginInvoke(new AsyncCallback(this.OnDataReceived), new object[] { asyn }); return; }
-				SocketPacket theSockId = (SocketPacket)asyn.AsyncState ;
+				SocketPacket theSocPkt = (SocketPacket)asyn.AsyncState ;
 				int iRx  = 0 ;
-				iRx = theSockId.m_currentSocket.EndReceive (asyn);
+				iRx = theSocPkt.m_currentSocket.EndReceive (asyn);
 				char[] chars = new char[iRx +  1];
 				System.Text.Decoder d = System.Text.Encoding.UTF8.GetDecoder();
-				int charLen = d.GetChars(theSockId.dataBuffer, 0, iRx, chars, 0);
+				int charLen = d.GetChars(theSocPkt.dataBuffer, 0, iRx, chars, 0);
 				string szData = new string(chars);
                 szData = szData.Replace("\0", "");
                 int Index = -1;
 				for (int i = 0;i < maryTcpClients.Count;i++)
 				{
-					if ((System.Net.Sockets.Socket) maryTcpClients[i] == theSockId.m_currentSocket)
+					if ((System.Net.Sockets.Socket) maryTcpClients[i] == theSocPkt.m_currentSocket)
  						Index = i;
 				}
 				AddText(Index,szData);
 				// No bytes means the client has closed: its socket is closed and listed.
-				if (iRx > 0) WaitForData(theSockId.m_currentSocket);
-				else { theSockId.m_currentSocket.Close(); CheckConnectedClients(); }
+				if (iRx > 0) WaitForData(theSocPkt.m_currentSocket);
+				else { theSocPkt.m_currentSocket.Close(); CheckConnectedClients(); }
 			}
 			catch(ObjectDisposedException)
 			{
@@ -1168,9 +1168,9 @@ namespace WeldaNix
 		private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 
-            if (ms.EvsalixRunning)
+            if (objEvsalix.EvsalixRunning)
             {
-                ms.EvsalixClose();
+                objEvsalix.EvsalixClose();
                 e.Cancel = true;
             }
             else
@@ -1194,8 +1194,8 @@ namespace WeldaNix
 			//
 			//command			reply
 			//
-			//?[T1]Address	?[T1]Address(ahah)=address
-			//?[T1]Name	?[T1]Name(ahah)=name
+			//?[T1]Address	?[T1]Address(name)=address
+			//?[T1]Name	?[T1]Name(name)=name
 			//
 			//[ALL]	[Tx]=value or nothing if not enabled
 			//?[ALL]	[Tx](name)=value or nothing if not enabled
@@ -1206,17 +1206,17 @@ namespace WeldaNix
 			//CacheSecs=30	?CacheSecs=30
 			//RefreshSecs=180	?RefreshSecs=180
 
-			bool bolAhAh = (strMsg.IndexOf("?[") > -1);
-			string strOut = "";
-			string strB = "";
+			bool bolWithName = (strMsg.IndexOf("?[") > -1);
+			string strPrefix = "";
+			string strReply = "";
 			string strTag = "";
 			string strOp = "";
 			string strValue = "";
-			string strAhAh = "";
-			string strV = "";
+			string strName = "";
+			string strEcho = "";
 			string[] strArray;
 			int i = 0;
-			int intB = 0;
+			int intTag = 0;
 			int j = 0;
 
 			if (strMsg.Equals("ManageALL"))
@@ -1230,8 +1230,8 @@ namespace WeldaNix
 				{
 					if (TagData[i].strName != "")
 					{
-						intB = i + 1;
-						SendMsg(Index, "[T" + intB.ToString() + "]Name=" + TagData[i].strName);
+						intTag = i + 1;
+						SendMsg(Index, "[T" + intTag.ToString() + "]Name=" + TagData[i].strName);
 					}
 				}
 				UpdateEvsalixTagValues();
@@ -1241,10 +1241,10 @@ namespace WeldaNix
 			else if (strMsg.Equals("?ManageALL"))
 			{
 				if (((ClientSetupStruct)maryTcpClientSetup[Index]).bolManageAllTags)
-					strOut = "?ManageAll=1";
+					strReply = "?ManageAll=1";
                 else
-					strOut = "?ManageAll=0";
-				SendMsg(Index, strOut);
+					strReply = "?ManageAll=0";
+				SendMsg(Index, strReply);
 			}
 			else if (strMsg.Equals("ManageOFF"))
 			{
@@ -1305,10 +1305,10 @@ namespace WeldaNix
 			}
 			else if (strMsg.StartsWith("CacheSecs="))
 			{
-				strV = strMsg.Replace("CacheSecs=","");
-				if (Information.IsNumeric(strV))
+				strValue = strMsg.Replace("CacheSecs=","");
+				if (Information.IsNumeric(strValue))
 				{
-					j = (int)float.Parse(strV);
+					j = (int)float.Parse(strValue);
 					if (j > -1)
 					{
 						ClientSetupStruct clientSetup = (ClientSetupStruct)maryTcpClientSetup[Index];
@@ -1324,10 +1324,10 @@ namespace WeldaNix
 			}
 			else if (strMsg.StartsWith("RefreshSecs="))
 			{
-				strV = strMsg.Replace("RefreshSecs=","");
-				if (Information.IsNumeric(strV))
+				strValue = strMsg.Replace("RefreshSecs=","");
+				if (Information.IsNumeric(strValue))
 				{
-					j = (int)float.Parse(strV);
+					j = (int)float.Parse(strValue);
 					if (j > -1)
 					{
 						ClientSetupStruct clientSetup = (ClientSetupStruct)maryTcpClientSetup[Index];
@@ -1345,11 +1345,11 @@ namespace WeldaNix
 			{
 				for (i = 0;i < mintMaxTagEnabled;i++)
 				{
-					intB = i + 1;
+					intTag = i + 1;
 					if (TagData[i].bolEnabled == true)
 					{
-						strB = "[T" + intB.ToString() + "]=" + TagData[i].sngValue.ToString();
-						SendMsg(Index, strB);
+						strReply = "[T" + intTag.ToString() + "]=" + TagData[i].sngValue.ToString();
+						SendMsg(Index, strReply);
 					}
 				}
 			}
@@ -1357,11 +1357,11 @@ namespace WeldaNix
 			{
 				for (i = 0;i < mintMaxTagEnabled;i++)
 				{
-					intB = i + 1;
+					intTag = i + 1;
 					if (TagData[i].bolEnabled == true)
 					{
-						strB = "[T" + intB.ToString() + "](" + TagData[i].strName + ")=" + TagData[i].sngValue.ToString();
-						SendMsg(Index, strB);
+						strReply = "[T" + intTag.ToString() + "](" + TagData[i].strName + ")=" + TagData[i].sngValue.ToString();
+						SendMsg(Index, strReply);
 					}
 				}
 			}
@@ -1375,71 +1375,71 @@ namespace WeldaNix
 				int intEq = strMsg.IndexOf("=");
 				if (intOp > -1 && intCl > intOp && intEq > intCl)
 				{
-					strOut = strMsg.Substring(0, intOp);
+					strPrefix = strMsg.Substring(0, intOp);
 					strTag = strMsg.Substring(intOp, intCl - intOp + 1);
 					strOp = strMsg.Substring(intCl + 1, intEq - intCl - 1);
 					if (strOp.Equals("")) strOp = "Value";
 
 					if (strMsg.Length > intEq + 1)
 						strValue = strMsg.Substring(intEq + 1, strMsg.Length - intEq - 1);
-					if (bolAhAh)
-						strAhAh = ms.GetName(strTag);
+					if (bolWithName)
+						strName = objEvsalix.GetName(strTag);
 					if (strValue.Length > 0)
 					{
 						if (Information.IsNumeric(strValue))
 						{
-							strB = "";
+							strReply = "";
 							if (strOp.Equals("Value"))
 							{
-								float sngValue = ms.GetValue(strTag);
-								strB = sngValue.ToString() + "=>";
+								float sngValue = objEvsalix.GetValue(strTag);
+								strReply = sngValue.ToString() + "=>";
 								sngValue = float.Parse(strValue);
-								strB = strB + sngValue.ToString();
-								ms.SetValue(strTag, sngValue);
+								strReply = strReply + sngValue.ToString();
+								objEvsalix.SetValue(strTag, sngValue);
 							}
 							else if (strOp.Equals("Managed"))
 							{
-								strB = "=0";
-								intB = ms.IORef_To_Index(strTag);
-								if (intB > 0 && intB <= mintMaxTagRequired)
+								strReply = "=0";
+								intTag = objEvsalix.IORef_To_Index(strTag);
+								if (intTag > 0 && intTag <= mintMaxTagRequired)
 								{
-									intB = intB - 1;
+									intTag = intTag - 1;
 									ClientTagStruct[] clientTags = (ClientTagStruct[])maryTcpClientTags[Index];
-									if (clientTags[intB].bolReqd)
-										strB = "=1";
+									if (clientTags[intTag].bolReqd)
+										strReply = "=1";
 								}
 									
 
 							}
-							if (bolAhAh)
+							if (bolWithName)
 							{
 								if (strOp.Equals("Value"))
 								{
-									strB = strOut + strTag + "(" + strAhAh + ") " + strB;
+									strReply = strPrefix + strTag + "(" + strName + ") " + strReply;
 								}
 								else
 								{
-									strB = strOut + strTag + strOp + "(" + strAhAh + ") " + strB;
+									strReply = strPrefix + strTag + strOp + "(" + strName + ") " + strReply;
 								}
 								
-								SendMsg(Index, strB);
+								SendMsg(Index, strReply);
 							}
 						}
 					}
 					else
 					{
-						if (strOp.Equals("Value")) strB = ms.GetValue(strTag).ToString();
-						else if (strOp.Equals("Address")) strB = ms.GetAddress(strTag);
-						else if (strOp.Equals("Name")) strB = ms.GetName(strTag);
-						strV = strOut + strTag;
-						if (!strOp.Equals("Value")) strV = strV + strOp;
-						if (bolAhAh)
+						if (strOp.Equals("Value")) strReply = objEvsalix.GetValue(strTag).ToString();
+						else if (strOp.Equals("Address")) strReply = objEvsalix.GetAddress(strTag);
+						else if (strOp.Equals("Name")) strReply = objEvsalix.GetName(strTag);
+						strEcho = strPrefix + strTag;
+						if (!strOp.Equals("Value")) strEcho = strEcho + strOp;
+						if (bolWithName)
 						{
-							strB = strV + "(" + strAhAh + ")=" + strB;							 
+							strReply = strEcho + "(" + strName + ")=" + strReply;							 
 						}
 						else
-							strB = strV + "=" + strB;
-						SendMsg(Index, strB);
+							strReply = strEcho + "=" + strReply;
+						SendMsg(Index, strReply);
 
 					}
 				}
@@ -1450,7 +1450,7 @@ namespace WeldaNix
 		private void mnuAbout_Click(object sender, System.EventArgs e)
 		{
 			FormAbout.frmAbout frmAbout = new FormAbout.frmAbout();
-			frmAbout.ms = ms;
+			frmAbout.objEvsalix = objEvsalix;
 			frmAbout.ShowDialog();
 		}
 		public bool CheckPwd()
@@ -1517,14 +1517,14 @@ namespace WeldaNix
 
 		private void mnuFExit_Click(object sender, System.EventArgs e)
 		{
-            MessageBox.Show(ms.Tag32SetupFileName);
+            MessageBox.Show(objEvsalix.Tag32SetupFileName);
             this.Close();
         }
 		private void ShowHelp()
 		{
 			App clsApp = new App();
 			string strFileName = clsApp.AppPath() + "\\" + clsApp.AppExe() + ".chm";
-			ms.MyShellExecute(strFileName);
+			objEvsalix.MyShellExecute(strFileName);
 		}
 
 		private void mnuHHelp_Click(object sender, System.EventArgs e)
@@ -1547,11 +1547,11 @@ namespace WeldaNix
 				{
 					int intIndex = i + 1;
 					bool bolDiff = false;
-					TagData[i].bolEnabled = ms.GetEnabled((i + 1));
+					TagData[i].bolEnabled = objEvsalix.GetEnabled((i + 1));
 					string strName;
 					if (TagData[i].bolEnabled)
 					{
-						strName = ms.GetName(i + 1);
+						strName = objEvsalix.GetName(i + 1);
 						mintMaxTagEnabled = i + 1;
 					}
 					else
@@ -1595,7 +1595,7 @@ namespace WeldaNix
                 {
 					if (TagData[i].bolEnabled == true)
                     {
-						TagData[i].sngValue = ms.GetValue(i + 1);
+						TagData[i].sngValue = objEvsalix.GetValue(i + 1);
                     }
 				}
 
@@ -1608,36 +1608,36 @@ namespace WeldaNix
 		{
 			try
 			{
-				ClientTagStruct[] miryTagData;
-				ClientSetupStruct tClient;
+				ClientTagStruct[] clientTags;
+				ClientSetupStruct clientSetup;
 				bool bolSend = false;
 				long lngSecs = 0;
 				int intIndex = 0;
 				for (int i = 0;i < maryTcpClients.Count;i++)
 				{
-					miryTagData = (ClientTagStruct[])maryTcpClientTags[i];
-					tClient = (ClientSetupStruct)maryTcpClientSetup[i];
+					clientTags = (ClientTagStruct[])maryTcpClientTags[i];
+					clientSetup = (ClientSetupStruct)maryTcpClientSetup[i];
 					for (int j = 0;j < mintMaxTagRequired;j++)
 					{
 						intIndex = j + 1;
-						if (miryTagData[j].bolReqd)
+						if (clientTags[j].bolReqd)
 						{
 							bolSend = false;
-							lngSecs = (DateTime.Now.Ticks - miryTagData[j].datLast.Ticks) / 10000000;
-							if (!(TagData[j].sngValue.Equals(miryTagData[j].sngValue)) && lngSecs >= tClient.intCacheSecs)
+							lngSecs = (DateTime.Now.Ticks - clientTags[j].datLast.Ticks) / 10000000;
+							if (!(TagData[j].sngValue.Equals(clientTags[j].sngValue)) && lngSecs >= clientSetup.intCacheSecs)
 								bolSend = true;
-							else if (tClient.intRefreshSecs > 0 && lngSecs >= tClient.intRefreshSecs)
+							else if (clientSetup.intRefreshSecs > 0 && lngSecs >= clientSetup.intRefreshSecs)
 								bolSend = true;
 							if (bolSend)
 							{
 								SendMsg(i, "[T" + intIndex.ToString() + "]=" + TagData[j].sngValue.ToString());
-								miryTagData[j].sngValue = TagData[j].sngValue;
-								miryTagData[j].datLast = DateTime.Now;
+								clientTags[j].sngValue = TagData[j].sngValue;
+								clientTags[j].datLast = DateTime.Now;
 							}
 							
 						}
 					}
-					maryTcpClientTags[i] = miryTagData;
+					maryTcpClientTags[i] = clientTags;
 				}
 			}
 			catch

@@ -70,7 +70,7 @@ namespace WeldaNix.Tests
 		{
 			if (form != null && !form.IsDisposed)
 			{
-				form.ms.EvsalixClose();
+				form.objEvsalix.EvsalixClose();
 				form.Close();
 				form.Dispose();
 			}

@@ -17,16 +17,16 @@ namespace WeldaNix.Tests
 		{
 			using (Host host = new Host())
 			{
-				Evsalix ms = new Evsalix();
-				Assert.Equal(12, ms.IORef_To_Index("[T12]"));
-				Assert.Equal(12, ms.IORef_To_Index("[T12.7]"));
-				Assert.Equal(-24, ms.IORef_To_Index("[P3L4]"));
-				Assert.Equal(-124, ms.IORef_To_Index("[R2P3L4]"));
+				Evsalix objEvsalix = new Evsalix();
+				Assert.Equal(12, objEvsalix.IORef_To_Index("[T12]"));
+				Assert.Equal(12, objEvsalix.IORef_To_Index("[T12.7]"));
+				Assert.Equal(-24, objEvsalix.IORef_To_Index("[P3L4]"));
+				Assert.Equal(-124, objEvsalix.IORef_To_Index("[R2P3L4]"));
 				foreach (string strBad in new[] { "[X1]", "[Tabc]", "[P3]", "[R1PxL2]", "[R1P2]", null })
-					Assert.Equal(0, ms.IORef_To_Index(strBad));
-				Assert.Equal("[T5]", ms.Index_To_IORef(5));
-				Assert.Equal("[P3L4]", ms.Index_To_IORef(-24));
-				Assert.Equal("", ms.Index_To_IORef(0));
+					Assert.Equal(0, objEvsalix.IORef_To_Index(strBad));
+				Assert.Equal("[T5]", objEvsalix.Index_To_IORef(5));
+				Assert.Equal("[P3L4]", objEvsalix.Index_To_IORef(-24));
+				Assert.Equal("", objEvsalix.Index_To_IORef(0));
 				File.Delete(Path.Combine(host.strRoot, "windows", "win.ini"));
 				Evsalix msNone = new Evsalix();
 				Assert.False(msNone.V5 || msNone.V4);
@@ -40,34 +40,34 @@ namespace WeldaNix.Tests
 		{
 			using (Host host = new Host(4))
 			{
-				Evsalix ms = new Evsalix();
-				Assert.True(ms.V4);
-				Assert.Equal("[R2P3L4]", ms.Index_To_IORef(-124));
-				Assert.True(ms.GetEnabled(1));
-				Assert.Equal("Boiler Temp", ms.GetName(1));
-				Assert.Equal("1.1.1", ms.GetAddress(1));
-				Assert.False(ms.GetEnabled(1500));
-				Assert.Equal("", ms.GetName(1500));
-				Assert.True(ms.GetEnabled("[T2001]"));
-				Assert.Equal("Burner Setpoint", ms.GetName("[T2001]"));
-				Assert.Equal("3.1.1", ms.GetAddress(2001));
-				Assert.Equal(60f, ms.GetValue(2001));
-				ms.SetValue(2001, 65f);
-				ms.SetValue("[T1]", 30f);
-				Assert.Equal(65f, ms.GetValue("[T2001]"));
-				Assert.Equal(30f, ms.GetValue(1));
-				Assert.True(ms.GetEnabled("[R1P1L2]"));
-				Assert.False(ms.GetEnabled("[R1P1L4]"));
-				Assert.Equal("Burner", ms.GetName("[R1P1L2]"));
-				Assert.Equal("Math;T1;T2;;", ms.GetAddress("[R1P1L1]"));
-				Assert.Equal("[T2001]", ms.GetAddress("[R1P1L2]"));
-				Assert.Equal("2.1.4", ms.GetAddress("[R1P1L3]"));
-				Assert.Equal(12.5f, ms.GetValue("[R1P1L3]"));
-				ms.SetValue("[R1P1L3]", 9f);
-				Assert.Equal(9f, ms.GetValue("[R1P1L3]"));
-				ms.RefreshData();
-				Assert.Equal(21.5f, ms.GetValue(1));
-				Assert.Equal(12.5f, ms.GetValue("[R1P1L3]"));
+				Evsalix objEvsalix = new Evsalix();
+				Assert.True(objEvsalix.V4);
+				Assert.Equal("[R2P3L4]", objEvsalix.Index_To_IORef(-124));
+				Assert.True(objEvsalix.GetEnabled(1));
+				Assert.Equal("Boiler Temp", objEvsalix.GetName(1));
+				Assert.Equal("1.1.1", objEvsalix.GetAddress(1));
+				Assert.False(objEvsalix.GetEnabled(1500));
+				Assert.Equal("", objEvsalix.GetName(1500));
+				Assert.True(objEvsalix.GetEnabled("[T2001]"));
+				Assert.Equal("Burner Setpoint", objEvsalix.GetName("[T2001]"));
+				Assert.Equal("3.1.1", objEvsalix.GetAddress(2001));
+				Assert.Equal(60f, objEvsalix.GetValue(2001));
+				objEvsalix.SetValue(2001, 65f);
+				objEvsalix.SetValue("[T1]", 30f);
+				Assert.Equal(65f, objEvsalix.GetValue("[T2001]"));
+				Assert.Equal(30f, objEvsalix.GetValue(1));
+				Assert.True(objEvsalix.GetEnabled("[R1P1L2]"));
+				Assert.False(objEvsalix.GetEnabled("[R1P1L4]"));
+				Assert.Equal("Burner", objEvsalix.GetName("[R1P1L2]"));
+				Assert.Equal("Math;T1;T2;;", objEvsalix.GetAddress("[R1P1L1]"));
+				Assert.Equal("[T2001]", objEvsalix.GetAddress("[R1P1L2]"));
+				Assert.Equal("2.1.4", objEvsalix.GetAddress("[R1P1L3]"));
+				Assert.Equal(12.5f, objEvsalix.GetValue("[R1P1L3]"));
+				objEvsalix.SetValue("[R1P1L3]", 9f);
+				Assert.Equal(9f, objEvsalix.GetValue("[R1P1L3]"));
+				objEvsalix.RefreshData();
+				Assert.Equal(21.5f, objEvsalix.GetValue(1));
+				Assert.Equal(12.5f, objEvsalix.GetValue("[R1P1L3]"));
 			}
 		}
 
@@ -76,42 +76,42 @@ namespace WeldaNix.Tests
 		{
 			using (Host host = new Host())
 			{
-				Evsalix ms = new Evsalix();
+				Evsalix objEvsalix = new Evsalix();
 				string strJob = host.strInstall + "/Jobs/Example";
-				Assert.Equal(host.strInstall, ms.EvsalixFolder);
-				Assert.Equal(host.strInstall + "\\Startup.ini", ms.EvsalixStartupIniFile);
-				Assert.Equal(host.strInstall + "/Master.ini", ms.EvsalixMasterIniFile);
-				Assert.Equal("Example", ms.JobName);
-				Assert.Equal(host.strInstall + "/Jobs", ms.JobsRootFolder);
-				Assert.Equal(strJob, ms.JobFolder);
-				Assert.Equal(strJob + "/Data", ms.JobDataFolder);
-				Assert.Equal(strJob + "/Setup", ms.JobSetupFolder);
-				Assert.Equal(strJob + "/Temp", ms.JobTempFolder);
-				Assert.Equal(strJob + "/Example.ini", ms.JobWinIniFile);
-				Assert.Equal("Recorder Only", ms.JobType);
-				Assert.Equal("End User Mode", ms.EvsalixOperatingMode);
-				Assert.Equal("Single Job Mode", ms.EvsalixUserMode);
-				Assert.Equal("Example install", ms.InstallName);
-				Assert.Equal("Recorder stand-in with one example job", ms.InstallComment);
-				Assert.Equal("Example.inp", ms.Tag32SetupFileName);
+				Assert.Equal(host.strInstall, objEvsalix.EvsalixFolder);
+				Assert.Equal(host.strInstall + "\\Startup.ini", objEvsalix.EvsalixStartupIniFile);
+				Assert.Equal(host.strInstall + "/Master.ini", objEvsalix.EvsalixMasterIniFile);
+				Assert.Equal("Example", objEvsalix.JobName);
+				Assert.Equal(host.strInstall + "/Jobs", objEvsalix.JobsRootFolder);
+				Assert.Equal(strJob, objEvsalix.JobFolder);
+				Assert.Equal(strJob + "/Data", objEvsalix.JobDataFolder);
+				Assert.Equal(strJob + "/Setup", objEvsalix.JobSetupFolder);
+				Assert.Equal(strJob + "/Temp", objEvsalix.JobTempFolder);
+				Assert.Equal(strJob + "/Example.ini", objEvsalix.JobWinIniFile);
+				Assert.Equal("Recorder Only", objEvsalix.JobType);
+				Assert.Equal("End User Mode", objEvsalix.EvsalixOperatingMode);
+				Assert.Equal("Single Job Mode", objEvsalix.EvsalixUserMode);
+				Assert.Equal("Example install", objEvsalix.InstallName);
+				Assert.Equal("Recorder stand-in with one example job", objEvsalix.InstallComment);
+				Assert.Equal("Example.inp", objEvsalix.Tag32SetupFileName);
 				string strStartup = Path.Combine(host.strInstall, "Startup.ini");
 				File.WriteAllText(strStartup, File.ReadAllText(strStartup).Replace("jobtype=2", "jobtype=4").Replace("operatingmode=0", "operatingmode=9"));
-				Assert.Equal("Tag", ms.JobType);
-				Assert.Equal("", ms.EvsalixOperatingMode);
+				Assert.Equal("Tag", objEvsalix.JobType);
+				Assert.Equal("", objEvsalix.EvsalixOperatingMode);
 			}
 			using (Host host = new Host(4))
 			{
-				Evsalix ms = new Evsalix();
-				Assert.Equal(host.strInstall, ms.EvsalixFolder);
-				Assert.Equal("Example", ms.JobName);
-				Assert.Equal(host.strInstall, ms.JobSetupFolder);
-				Assert.Equal(host.strInstall + "\\Temp", ms.JobTempFolder);
+				Evsalix objEvsalix = new Evsalix();
+				Assert.Equal(host.strInstall, objEvsalix.EvsalixFolder);
+				Assert.Equal("Example", objEvsalix.JobName);
+				Assert.Equal(host.strInstall, objEvsalix.JobSetupFolder);
+				Assert.Equal(host.strInstall + "\\Temp", objEvsalix.JobTempFolder);
 				Assert.True(Directory.Exists(Path.Combine(host.strInstall, "Temp")));
-				Assert.Equal(Path.Combine(host.strRoot, "windows") + "\\win.ini", ms.JobWinIniFile);
-				Assert.Equal("", ms.JobsRootFolder);
-				Assert.Equal("V3", ms.JobType);
-				Assert.Equal("V4 Operating Mode", ms.EvsalixOperatingMode);
-				Assert.Equal("V4 User Mode", ms.EvsalixUserMode);
+				Assert.Equal(Path.Combine(host.strRoot, "windows") + "\\win.ini", objEvsalix.JobWinIniFile);
+				Assert.Equal("", objEvsalix.JobsRootFolder);
+				Assert.Equal("V3", objEvsalix.JobType);
+				Assert.Equal("V4 Operating Mode", objEvsalix.EvsalixOperatingMode);
+				Assert.Equal("V4 User Mode", objEvsalix.EvsalixUserMode);
 			}
 		}
 
@@ -121,15 +121,15 @@ namespace WeldaNix.Tests
 			foreach (int intVersion in new[] { 5, 4 })
 				using (Host host = new Host(intVersion))
 				{
-					Evsalix ms = new Evsalix();
-					Assert.True(ms.EvsalixRunning);
-					Assert.True(ms.EvsalixAppsVisible);
+					Evsalix objEvsalix = new Evsalix();
+					Assert.True(objEvsalix.EvsalixRunning);
+					Assert.True(objEvsalix.EvsalixAppsVisible);
 					string strStartup = Path.Combine(host.strInstall, "Startup.ini");
 					File.WriteAllText(strStartup, File.ReadAllText(strStartup).Replace("appsvisible=1", "appsvisible=0"));
-					Assert.False(ms.EvsalixAppsVisible);
-					ms.EvsalixClose();
-					Assert.False(ms.EvsalixRunning);
-					Assert.True(ms.EvsalixAppsVisible);
+					Assert.False(objEvsalix.EvsalixAppsVisible);
+					objEvsalix.EvsalixClose();
+					Assert.False(objEvsalix.EvsalixRunning);
+					Assert.True(objEvsalix.EvsalixAppsVisible);
 				}
 		}
 
@@ -138,14 +138,14 @@ namespace WeldaNix.Tests
 		{
 			using (Host host = new Host())
 			{
-				Evsalix ms = new Evsalix();
-				Assert.Equal("", ms.LicenceModules());
-				Assert.Equal(0, ms.LicenceQty("A"));
-				Assert.Equal(0, ms.LicenceQty("Module"));
+				Evsalix objEvsalix = new Evsalix();
+				Assert.Equal("", objEvsalix.LicenceModules());
+				Assert.Equal(0, objEvsalix.LicenceQty("A"));
+				Assert.Equal(0, objEvsalix.LicenceQty("Module"));
 				string strFile = Path.Combine(host.strInstall, "Startup.ini");
-				Assert.Equal("ShellExecute open " + strFile + "\n", Host.StdErr(() => ms.MyShellExecute(strFile)));
-				Assert.Equal("", Host.StdErr(() => ms.MyShellExecute(strFile + ".missing")));
-				Assert.Equal("DisplayAboutDlg Example install, version 5\n", Host.StdErr(() => ms.Tag32_DisplayAboutDialog()));
+				Assert.Equal("ShellExecute open " + strFile + "\n", Host.StdErr(() => objEvsalix.MyShellExecute(strFile)));
+				Assert.Equal("", Host.StdErr(() => objEvsalix.MyShellExecute(strFile + ".missing")));
+				Assert.Equal("DisplayAboutDlg Example install, version 5\n", Host.StdErr(() => objEvsalix.Tag32_DisplayAboutDialog()));
 			}
 		}
 

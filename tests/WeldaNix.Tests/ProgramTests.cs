@@ -374,7 +374,7 @@ namespace WeldaNix.Tests
 				host.Click("mnuFExit");
 				Assert.True(bolShown);
 				Assert.False(host.form.IsDisposed);
-				Assert.False(host.form.ms.EvsalixRunning);
+				Assert.False(host.form.objEvsalix.EvsalixRunning);
 				Host.Pump(1500);
 				Assert.True(host.form.IsDisposed);
 				Assert.Throws<SocketException>(() => new Client(host.intPort));
