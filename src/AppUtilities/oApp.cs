@@ -44,7 +44,6 @@ namespace AppUtilities
 				// if yes, activate it
 
 				bool blnResult = false;
-				int retVal = 0;
 				int hwnd;
 				// A null class name matches any window class; only the caption must match exactly,
 				// so a caption that changes at run time will not be found.
@@ -57,10 +56,10 @@ namespace AppUtilities
 				    blnResult = true;
 
 				    // window found - if minimised -> restore
-					retVal = ShowWindow(hwnd, SW_RESTORE);
+					ShowWindow(hwnd, SW_RESTORE);
 
 					// set as foreground
-					retVal =  SetForegroundWindow(hwnd);
+					SetForegroundWindow(hwnd);
 				} 
 
 				return (blnResult);
@@ -111,10 +110,9 @@ namespace AppUtilities
 			return hLib;
 
 		}
-		public void Dll_Free(IntPtr hWnd)
+		public void Dll_Free(IntPtr hLib)
 		{
-		        int result;
-		        result = FreeLibrary(hWnd);
+		        FreeLibrary(hLib);
 
 		}
 		public string WinDir()
@@ -123,7 +121,7 @@ namespace AppUtilities
 			// Capacity and maximum are both 512, matching the size passed to the API, so the call
 			// can never write past the buffer.
 			StringBuilder lpDirectoryPath = new StringBuilder(512, 512);
-		        int retVal = GetWindowsDirectory(lpDirectoryPath, (uint)512);
+		        GetWindowsDirectory(lpDirectoryPath, 512);
 
 			return lpDirectoryPath.ToString();
 
@@ -149,7 +147,7 @@ namespace AppUtilities
 
 			// The last argument 1 shows the started program's window normally; the handle of the
 			// opened program is not returned.
-			int retVal = ShellExecuteA(0, "open", strFile, null, null, 1);
+			ShellExecuteA(0, "open", strFile, null, null, 1);
 
 
 		}
@@ -171,7 +169,8 @@ namespace AppUtilities
 			{
 				String strId;
 
-				strId = FileVersionInfo.GetVersionInfo(AppPath() + "\\" + AppExe() + ".exe").FileMajorPart.ToString() + "." + FileVersionInfo.GetVersionInfo(AppPath() + "\\" + AppExe() + ".exe").FileMinorPart.ToString();
+				FileVersionInfo objVersion = FileVersionInfo.GetVersionInfo(AppPath() + "\\" + AppExe() + ".exe");
+				strId = objVersion.FileMajorPart.ToString() + "." + objVersion.FileMinorPart.ToString();
 
 
 				return strId;
@@ -259,7 +258,7 @@ namespace AppUtilities
 				// Names are found by an exact match, so the unique name is exact too.
 				dtbl.CaseSensitive = true;
 
-				// ' Create data columns and constraints for the table.
+				// Create data columns and constraints for the table.
 				DataColumn col;
 				col = dtbl.Columns.Add("Description", typeof(string));
 				col.AllowDBNull = false;
@@ -300,13 +299,13 @@ namespace AppUtilities
 								// gives name "a" and value "b;c".
 								strValue = strLine.Substring(iPos + 1, strLine.Length - iPos - 1);
 
-								// ' create a row
+								// create a row
 								DataRow myRow;
 								myRow = dtbl.NewRow();
 								myRow[0] = strDescription;
 								myRow[1] = strValue;
 
-								// ' add this row to the data table; a name read before keeps its first value
+								// add this row to the data table; a name read before keeps its first value
 								try { dtbl.Rows.Add(myRow); } catch (ConstraintException) { }
 			                            }
 

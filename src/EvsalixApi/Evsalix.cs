@@ -94,7 +94,7 @@ namespace EvsalixApi
             string strFile = "";
 
             strFile = mstrEvsalixDir + "\\Line32.dll";
-            if ((File.Exists(strFile)))
+            if (File.Exists(strFile))
             {
                 // Each library is loaded from the install folder by full path before any DllImport
                 // call runs. The DllImport declarations name only the file, and Windows reuses a
@@ -116,7 +116,7 @@ namespace EvsalixApi
             }
 
             strFile = mstrEvsalixDir + "\\Tag32.dll";
-            if ((File.Exists(strFile)))
+            if (File.Exists(strFile))
             {
                 mhTag32Dll = objApp.Dll_Load(strFile);
                 // Under V4 the tag monitor program is started as soon as Tag32 is loaded. V5 does
@@ -129,19 +129,19 @@ namespace EvsalixApi
             }
 
             strFile = mstrEvsalixDir + "\\Store.dll";
-            if ((File.Exists(strFile)))
+            if (File.Exists(strFile))
                 mhStoreDll = objApp.Dll_Load(strFile);
 
             strFile = mstrEvsalixDir + "\\Data32.dll";
-            if ((File.Exists(strFile)))
+            if (File.Exists(strFile))
                 mhData32Dll = objApp.Dll_Load(strFile);
 
             strFile = mstrEvsalixDir + "\\lsapiw32.dll";
-            if ((File.Exists(strFile)))
+            if (File.Exists(strFile))
                 mhlsapiw32 = objApp.Dll_Load(strFile);
 
             strFile = mstrEvsalixDir + "\\LM.dll";
-            if ((File.Exists(strFile)))
+            if (File.Exists(strFile))
                 mhLMDll = objApp.Dll_Load(strFile);
 
             objFile = null;
@@ -149,7 +149,7 @@ namespace EvsalixApi
 
             // The version flags are set only when all six libraries loaded. If even one library is
             // missing, the class behaves as if no install was found.
-            bool bolLoaded = mhLine32Dll != (IntPtr)0 && mhTag32Dll != (IntPtr)0 && mhData32Dll != (IntPtr)0 && mhStoreDll != (IntPtr)0 && mhLMDll != (IntPtr)0 && mhlsapiw32 != (IntPtr)0;
+            bool bolLoaded = mhLine32Dll != IntPtr.Zero && mhTag32Dll != IntPtr.Zero && mhData32Dll != IntPtr.Zero && mhStoreDll != IntPtr.Zero && mhLMDll != IntPtr.Zero && mhlsapiw32 != IntPtr.Zero;
             mbolV4 = mstrEvsalixVer.Equals("4.0") && bolLoaded;
             mbolV5 = mstrEvsalixVer.Equals("5.0") && bolLoaded;
 
@@ -908,7 +908,7 @@ namespace EvsalixApi
             {
                 strIORef = strIORef.Replace("[", "");
                 strIORef = strIORef.Replace("]", "");
-                if ((strIORef.StartsWith("T")))
+                if (strIORef.StartsWith("T"))
                 {
                     // Only the number after "T" is kept. For example "[T12]" gives 12. Parsing
                     // through float means a value such as "12.7" is truncated to 12.
@@ -916,7 +916,7 @@ namespace EvsalixApi
                     if(Information.IsNumeric(strIORef))
                         intRet = (int)float.Parse(strIORef);
                 }
-                else if ((strIORef.StartsWith("R")))
+                else if (strIORef.StartsWith("R"))
                 {
                     strIORef = strIORef.Remove(0, 1);
                     // Both P and L become separators, so "2P3L4" splits into exactly three parts.
@@ -940,7 +940,7 @@ namespace EvsalixApi
                         intRet = -intRet;
                     }
                 }
-                else if ((strIORef.StartsWith("P")))
+                else if (strIORef.StartsWith("P"))
                 {
                     strIORef = strIORef.Remove(0, 1);
                     strIORef = strIORef.Replace("L", ";");
@@ -997,23 +997,23 @@ namespace EvsalixApi
         /// </summary>
         private Evsalix.RecPagLin Index_To_RecPagLin(int Index)
         {
-            Evsalix.RecPagLin intRet;
-            intRet.rec = 0;
-            intRet.pag = 0;
-            intRet.lin = 0;
+            Evsalix.RecPagLin objRecPagLin;
+            objRecPagLin.rec = 0;
+            objRecPagLin.pag = 0;
+            objRecPagLin.lin = 0;
             // Negates the index so the arithmetic below works on the positive packed value.
             Index = -Index;
             if (Index > 0)
             {
                 if(mbolV4)
-                        intRet.rec = (Index / 100) + 1;
+                        objRecPagLin.rec = (Index / 100) + 1;
                     else if(mbolV5)
-                        intRet.rec = 1;
+                        objRecPagLin.rec = 1;
 
-                intRet.pag = ((Index - ((intRet.rec - 1) * 100)) / 10) + 1;
-                intRet.lin = Index - ((intRet.rec - 1) * 100) - ((intRet.pag - 1) * 10);
+                objRecPagLin.pag = ((Index - ((objRecPagLin.rec - 1) * 100)) / 10) + 1;
+                objRecPagLin.lin = Index - ((objRecPagLin.rec - 1) * 100) - ((objRecPagLin.pag - 1) * 10);
             }
-            return intRet;
+            return objRecPagLin;
         }
 
         #endregion
@@ -1031,7 +1031,7 @@ namespace EvsalixApi
             System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(80);
             try
             {
-                int intRet = GetTagText(Index - 1, intParam, strBuffer);
+                GetTagText(Index - 1, intParam, strBuffer);
                 strRet = strBuffer.ToString();
             }
             catch
@@ -1045,7 +1045,7 @@ namespace EvsalixApi
             System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(80);
             try
             {
-                int intRet = GetTagTextEx(Index - 1, intParam, strBuffer);
+                GetTagTextEx(Index - 1, intParam, strBuffer);
                 strRet = strBuffer.ToString();
             }
             catch
@@ -1059,7 +1059,7 @@ namespace EvsalixApi
             System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(80);
             try
             {
-                int intRet = GetLineText(Index - 1, intParam, strBuffer);
+                GetLineText(Index - 1, intParam, strBuffer);
                 strRet = strBuffer.ToString();
             }
             catch
@@ -1077,8 +1077,7 @@ namespace EvsalixApi
         {
             try
             {
-                int intRet = GetForegroundWindow();
-                DisplayAboutDlg(intRet);
+                DisplayAboutDlg(GetForegroundWindow());
             }
             catch
             {
@@ -1111,12 +1110,11 @@ namespace EvsalixApi
         {
             int intTrayhwnd = 0;
             int intCloseMsg = 0;
-            int intRet = 0;
 
             intTrayhwnd = FindWindowA("Tray32WndClass", null);
             intCloseMsg = RegisterWindowMessageA("APPCLOSE");
-            if (intTrayhwnd > 0 && intTrayhwnd > 0)
-                intRet = PostMessageA(intTrayhwnd, intCloseMsg, 0, 0);
+            if (intTrayhwnd > 0)
+                PostMessageA(intTrayhwnd, intCloseMsg, 0, 0);
         }
         public string EvsalixFolder
         {
@@ -1173,17 +1171,16 @@ namespace EvsalixApi
             get
             {
                 bool bolRet = true;
-                int lngCloseMsg = 0;
+                int intHwnd = 0;
 
                 if (EvsalixRunning)
                 {
                     if(mbolV4)
-                        lngCloseMsg = FindWindowA("LoaderWClass", null);
+                        intHwnd = FindWindowA("LoaderWClass", null);
                     else if(mbolV5)
-                        lngCloseMsg = FindWindowA("Intech32printserver", null);
+                        intHwnd = FindWindowA("Intech32printserver", null);
 
-                    lngCloseMsg = IsWindowVisible(lngCloseMsg);
-                    bolRet = lngCloseMsg > 0;
+                    bolRet = IsWindowVisible(intHwnd) > 0;
                 }
 
                 return bolRet;
@@ -1211,7 +1208,7 @@ namespace EvsalixApi
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(250, 250);
                     try
                     {
-                        int intRet = GetMasterINIFile(strBuffer, 250);
+                        GetMasterINIFile(strBuffer, 250);
                     }
                     catch
                     {
@@ -1333,7 +1330,7 @@ namespace EvsalixApi
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(250, 250);
                     try
                     {
-                        int intRet = GetJobName(strBuffer, 250);
+                        GetJobName(strBuffer, 250);
                     }
                     catch
                     {
@@ -1356,7 +1353,7 @@ namespace EvsalixApi
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(250, 250);
                     try
                     {
-                        int intRet = GetJobDir(strBuffer, 250);
+                        GetJobDir(strBuffer, 250);
                     }
                     catch
                     {
@@ -1382,7 +1379,7 @@ namespace EvsalixApi
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(250, 250);
                     try
                     {
-                        int intRet = GetJobPath(strBuffer, 250);
+                        GetJobPath(strBuffer, 250);
                     }
                     catch
                     {
@@ -1414,7 +1411,7 @@ namespace EvsalixApi
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(250, 250);
                     try
                     {
-                        int intRet = GetJobDataDir(strBuffer, 250);
+                        GetJobDataDir(strBuffer, 250);
                     }
                     catch
                     {
@@ -1440,7 +1437,7 @@ namespace EvsalixApi
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(250, 250);
                     try
                     {
-                        int intRet = GetJobSetupDir(strBuffer, 250);
+                        GetJobSetupDir(strBuffer, 250);
                     }
                     catch
                     {
@@ -1467,7 +1464,7 @@ namespace EvsalixApi
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(250, 250);
                     try
                     {
-                        int intRet = GetJobTempDir(strBuffer, 250);
+                        GetJobTempDir(strBuffer, 250);
                     }
                     catch
                     {
@@ -1505,7 +1502,7 @@ namespace EvsalixApi
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(250, 250);
                     try
                     {
-                        int intRet = GetJobINIFile(strBuffer, 250);
+                        GetJobINIFile(strBuffer, 250);
                     }
                     catch
                     {
@@ -1659,11 +1656,10 @@ namespace EvsalixApi
         public string LicenceModules()
         {
             System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(100, 100);
-            int intRet = 0;
             if(mbolV4)
-                intRet = LM_GetFeatureModuleString("mscanv4", "4.0", strBuffer);
+                LM_GetFeatureModuleString("mscanv4", "4.0", strBuffer);
             else
-                intRet = LM_GetFeatureModuleString("mscanv5", "5.0", strBuffer);
+                LM_GetFeatureModuleString("mscanv5", "5.0", strBuffer);
 
             return strBuffer.ToString();
         }
@@ -1764,34 +1760,32 @@ namespace EvsalixApi
         public string GetAddress(int Index)
         {
             string strRet = "";
-            int intRet = 0;
-            int intTemp = Index;
 
-            if (intTemp > 0)
+            if (Index > 0)
             {
                 if (mbolV4)
-                    strRet = getTagText(intTemp, (int)eTagTextParam.SetupRealAddress);
+                    strRet = getTagText(Index, (int)eTagTextParam.SetupRealAddress);
                 else if (mbolV5)
-                    strRet = getTagTextEx(intTemp, (int)eTagTextParam.SetupRealAddress);
+                    strRet = getTagTextEx(Index, (int)eTagTextParam.SetupRealAddress);
             }
-            else if (intTemp < 0)
+            else if (Index < 0)
             {
-                intTemp = -intTemp;
+                Index = -Index;
                 if (mbolV4 || mbolV5)
                 {
-                    strRet = getLineText(intTemp, (int)eLineTextParam.LineType);
+                    strRet = getLineText(Index, (int)eLineTextParam.LineType);
                     // These comparisons use the exact type text returned by Line32. A difference
                     // in case or spelling sends the line to the hardware-address branch.
                     if (strRet.Equals("Math"))
-                        strRet = "Math;" + getLineText(intTemp, (int)eLineTextParam.MathInputA) + ";" + getLineText(intTemp, (int)eLineTextParam.MathInputB) + ";" + getLineText(intTemp, (int)eLineTextParam.MathInputC) + ";" + getLineText(intTemp, (int)eLineTextParam.MathInputD);
+                        strRet = "Math;" + getLineText(Index, (int)eLineTextParam.MathInputA) + ";" + getLineText(Index, (int)eLineTextParam.MathInputB) + ";" + getLineText(Index, (int)eLineTextParam.MathInputC) + ";" + getLineText(Index, (int)eLineTextParam.MathInputD);
                     else if (strRet.Equals("Tag Analogue") || strRet.Equals("Tag Digital"))
-                        strRet = "[" + getLineText(intTemp, (int)eLineTextParam.Tag).Replace("ag ", "") + "]";
+                        strRet = "[" + getLineText(Index, (int)eLineTextParam.Tag).Replace("ag ", "") + "]";
                     else
                     {
                         try
                         {
                             System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(40);
-                            intRet = GetLineAddressSZ(intTemp - 1, strBuffer);
+                            GetLineAddressSZ(Index - 1, strBuffer);
                             strRet = strBuffer.ToString();
                         }
                         catch
@@ -1808,10 +1802,7 @@ namespace EvsalixApi
         /// </summary>
         public string GetAddress(string strIORef)
         {
-            string strRet = "";
-            int intTemp = IORef_To_Index(strIORef);
-            strRet = GetAddress(intTemp);
-            return strRet;
+            return GetAddress(IORef_To_Index(strIORef));
         }
         /// <summary>
         /// Tag numbering under V4 is split into ranges. Indexes 1..1024 are input tags (type 0,
@@ -1850,10 +1841,7 @@ namespace EvsalixApi
         }
         public bool GetEnabled(string strIORef)
         {
-            bool bolRet = false;
-            int intTemp = IORef_To_Index(strIORef);
-            bolRet = GetEnabled(intTemp);
-            return bolRet;
+            return GetEnabled(IORef_To_Index(strIORef));
         }
         /// <summary>
         /// Uses the same tag ranges as GetEnabled. Line labels use a separate 40-character buffer,
@@ -1888,7 +1876,7 @@ namespace EvsalixApi
                 else if (Index < 0)
                 {
                     Index = -Index;
-                    int intRet = GetLineLabel(Index - 1, strBufferLabel);
+                    GetLineLabel(Index - 1, strBufferLabel);
                     strRet = strBufferLabel.ToString();
                 }
             }
@@ -1899,10 +1887,7 @@ namespace EvsalixApi
         }
         public string GetName(string strIORef)
         {
-            string strRet = "";
-            int intTemp = IORef_To_Index(strIORef);
-            strRet = GetName(intTemp);
-            return strRet;
+            return GetName(IORef_To_Index(strIORef));
         }
         /// <summary>
         /// Reads a live value. Any failure, an unknown range, or index 0 returns 0, so a caller
@@ -1910,7 +1895,6 @@ namespace EvsalixApi
         /// </summary>
         public float GetValue(int Index)
         {
-            int lngRet = 0;
             float sngRet = 0;
 
             try
@@ -1925,7 +1909,7 @@ namespace EvsalixApi
                         // Output tags need a read request first. This call asks the recorder for
                         // the output value, and the next call fetches the value it stored. Keep
                         // the two calls in this order.
-                        lngRet = ReadTagOutputValue(Index - 2001, 0, 0);
+                        ReadTagOutputValue(Index - 2001, 0, 0);
                         sngRet = GetTagOutputReadValue(Index - 2001);
                     }
                     else if (mbolV5)
@@ -1950,10 +1934,7 @@ namespace EvsalixApi
         }
         public float GetValue(string strIORef)
         {
-            float sngRet = 0;
-            int intTemp = IORef_To_Index(strIORef);
-            sngRet = GetValue(intTemp);
-            return sngRet;
+            return GetValue(IORef_To_Index(strIORef));
         }
         /// <summary>
         /// Writes a value using the same index rules as GetValue. Under V4, input tags get their
@@ -1963,23 +1944,22 @@ namespace EvsalixApi
         /// </summary>
         public void SetValue(int Index, float Value)
         {
-            int lngRet = 0;
             try
             {
                 if (Index > 0)
                 {
                     if (mbolV4 && Index < 1025)
-                        lngRet = SetTagReading(Index - 1, Value);
+                        SetTagReading(Index - 1, Value);
                     else if (mbolV4 && Index > 2000)
-                        lngRet = SetTagOutputValue(Index - 2001, Value, 0, 0);
+                        SetTagOutputValue(Index - 2001, Value, 0, 0);
                     else if (mbolV5)
-                        lngRet = SetTagOutputValueEx(Index - 1, Value, 0, 0);
+                        SetTagOutputValueEx(Index - 1, Value, 0, 0);
                 }
                 else if (Index < 0)
                 {
                     Index = -Index;
                     if (mbolV4 || mbolV5)
-                        lngRet = SetLineParamData(Index - 1, (int)eLineDataParam.LineData_Data, Value);
+                        SetLineParamData(Index - 1, (int)eLineDataParam.LineData_Data, Value);
                 }
             }
             catch
@@ -1988,8 +1968,7 @@ namespace EvsalixApi
         }
         public void SetValue(string strIORef, float Value)
         {
-            int intTemp = IORef_To_Index(strIORef);
-            SetValue(intTemp, Value);
+            SetValue(IORef_To_Index(strIORef), Value);
         }
         /// <summary>
         /// Opens an existing file with its default handler, using the file's own folder as the
@@ -2003,7 +1982,7 @@ namespace EvsalixApi
                 if (File.Exists(strFile))
                 {
                     FileInfo objFileInfo = new FileInfo(strFile);
-                    int lngRet = ShellExecuteA(0, "open", strFile, null, objFileInfo.DirectoryName, 9);
+                    ShellExecuteA(0, "open", strFile, null, objFileInfo.DirectoryName, 9);
                 }
             }
             catch

@@ -57,7 +57,7 @@ namespace IniFile
 				try
 				{
 					// A missing key or file gives the empty default rather than an error.
-					Int32 lngResult =  GetPrivateProfileStringA(mstrAppName, mstrKeyName, "", stbReturnedString, mintMaxSize, mstrFileName);
+					GetPrivateProfileStringA(mstrAppName, mstrKeyName, "", stbReturnedString, mintMaxSize, mstrFileName);
 					strResult =  stbReturnedString.ToString();
 				}
 
@@ -76,7 +76,7 @@ namespace IniFile
 				try
 					{
 					// Writing a null value removes the key from its section.
-					Int32 lngResult = WritePrivateProfileStringA(mstrAppName, mstrKeyName, value, mstrFileName);
+					WritePrivateProfileStringA(mstrAppName, mstrKeyName, value, mstrFileName);
 					}
 
 				catch { }

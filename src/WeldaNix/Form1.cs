@@ -577,7 +577,7 @@ namespace WeldaNix
 				string strValue = ini.Value;
 				if (!Information.IsNumeric(strValue))
 				{
-					strValue = "8000";
+					strValue = intValue.ToString();
 					ini.Value = strValue;
 				}
 				intValue = (int)float.Parse(strValue);
@@ -702,7 +702,7 @@ namespace WeldaNix
                 {
                     if ((mintEvsalixRefreshSecs > 0) && (mbolProcessing == false))
                     {
-                        lngSecs = (DateTime.Now.Ticks - mdatLastScan.Ticks) / 10000000;
+                        lngSecs = (DateTime.Now.Ticks - mdatLastScan.Ticks) / TimeSpan.TicksPerSecond;
                         lngSecs = mintEvsalixRefreshSecs - lngSecs;
                         if (lngSecs <= 0)
                         {
@@ -848,7 +848,7 @@ namespace WeldaNix
 				iRx = theSocPkt.m_currentSocket.EndReceive (asyn);
 				char[] chars = new char[iRx +  1];
 				System.Text.Decoder d = System.Text.Encoding.UTF8.GetDecoder();
-				int charLen = d.GetChars(theSocPkt.dataBuffer, 0, iRx, chars, 0);
+				d.GetChars(theSocPkt.dataBuffer, 0, iRx, chars, 0);
 				string szData = new string(chars);
                 szData = szData.Replace("\0", "");
                 int Index = -1;
@@ -1547,12 +1547,12 @@ namespace WeldaNix
 				{
 					int intIndex = i + 1;
 					bool bolDiff = false;
-					TagData[i].bolEnabled = objEvsalix.GetEnabled((i + 1));
+					TagData[i].bolEnabled = objEvsalix.GetEnabled(intIndex);
 					string strName;
 					if (TagData[i].bolEnabled)
 					{
-						strName = objEvsalix.GetName(i + 1);
-						mintMaxTagEnabled = i + 1;
+						strName = objEvsalix.GetName(intIndex);
+						mintMaxTagEnabled = intIndex;
 					}
 					else
 					{
@@ -1623,7 +1623,7 @@ namespace WeldaNix
 						if (clientTags[j].bolReqd)
 						{
 							bolSend = false;
-							lngSecs = (DateTime.Now.Ticks - clientTags[j].datLast.Ticks) / 10000000;
+							lngSecs = (DateTime.Now.Ticks - clientTags[j].datLast.Ticks) / TimeSpan.TicksPerSecond;
 							if (!(TagData[j].sngValue.Equals(clientTags[j].sngValue)) && lngSecs >= clientSetup.intCacheSecs)
 								bolSend = true;
 							else if (clientSetup.intRefreshSecs > 0 && lngSecs >= clientSetup.intRefreshSecs)
