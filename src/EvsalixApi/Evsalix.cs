@@ -58,8 +58,8 @@ namespace EvsalixApi
             mstrEvsalixDir = "";
             mstrEvsalixVer = "";
 		        
-            string strA;
-            string strB;
+            string strV5Folder;
+            string strV4Folder;
 
             try
             {
@@ -68,22 +68,22 @@ namespace EvsalixApi
                 objFile.FileName = objApp.WinDir() + "\\win.ini";
                 objFile.AppName = "mscanv5";
                 objFile.KeyName = "directory";
-                strA = objFile.Value.ToLower();
+                strV5Folder = objFile.Value.ToLower();
 
                 objFile.AppName = "inscan";
-                strB = objFile.Value.ToLower();
+                strV4Folder = objFile.Value.ToLower();
 
                 // A folder only counts if it exists on disk. A key that is missing or stale leaves
                 // the folder and version empty, and the exception handler covers a missing INI
                 // entry.
-                if (Directory.Exists(strA))
+                if (Directory.Exists(strV5Folder))
                 {
-                    mstrEvsalixDir = strA;
+                    mstrEvsalixDir = strV5Folder;
                     mstrEvsalixVer = "5.0";
                 }
-                else if (Directory.Exists(strB))
+                else if (Directory.Exists(strV4Folder))
                 {
-                    mstrEvsalixDir = strB;
+                    mstrEvsalixDir = strV4Folder;
                     mstrEvsalixVer = "4.0";
                 }
             }
@@ -1671,7 +1671,7 @@ namespace EvsalixApi
         public int LicenceQty(string strModule)
         {
             int intRet = 0;
-            int intVersion = 0;
+            int intResult = 0;
             // The V5 feature name is written with a capital V here, unlike in LicenceModules. The
             // native call sees these two spellings as given.
             string[] strLicenceString = { "mscanv4", "mscanV5" };
@@ -1682,38 +1682,38 @@ namespace EvsalixApi
                 {
                     int i = -1;
                     System.Text.StringBuilder strBuffer = new System.Text.StringBuilder(100, 100);
-                    string strA = "";
+                    string strModules = "";
 
 
                     for (i = 0; i < strLicenceString.Length; i += 1)
                     {
-                        strA = "";
+                        strModules = "";
                         // The buffer is cleared before each feature query, so text from the first
                         // feature cannot leak into the second.
                         if (strBuffer.Length > 0)
                             strBuffer = strBuffer.Remove(0, strBuffer.Length);
                         try
                         {
-                            intVersion = LM_IsFeatureInstalled(strLicenceString[i], strVersion[i]);
+                            intResult = LM_IsFeatureInstalled(strLicenceString[i], strVersion[i]);
                         }
                         catch
                         {
                         }
-                        if (intVersion > 0)
+                        if (intResult > 0)
                         {
                             try
                             {
-                                intVersion = LM_GetFeatureModuleString(strLicenceString[i], strVersion[i], strBuffer);
+                                intResult = LM_GetFeatureModuleString(strLicenceString[i], strVersion[i], strBuffer);
                             }
                             catch
                             {
                             }
 
-                            if (intVersion > 0)
+                            if (intResult > 0)
                             {
-                                strA = strBuffer.ToString();
+                                strModules = strBuffer.ToString();
 
-                                if (strA.Length > 0)
+                                if (strModules.Length > 0)
                                 {
                                     // A module name of two or more characters is matched as plain
                                     // text anywhere in the module string and gives 1. A single
@@ -1722,12 +1722,12 @@ namespace EvsalixApi
                                     // B2", the result is 5.
                                     if (strModule.Length > 1)
                                     {
-                                        if (strA.IndexOf(strModule, 0) > -1)
+                                        if (strModules.IndexOf(strModule, 0) > -1)
                                             intRet = 1;
                                     }
                                     else
                                     {
-                                        string[] strSplitArr = strA.Split(',');
+                                        string[] strSplitArr = strModules.Split(',');
                                         if (strSplitArr.Length > 0)
                                         {
 
